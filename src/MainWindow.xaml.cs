@@ -32,6 +32,7 @@ namespace BMPconverter
             if(openFile.ShowDialog() == true)
             {
                 fileName = openFile.FileName.ToString();
+                SelectedFile.Content = fileName;
                 try
                 {
                     bmp = new Bitmap(fileName, true);
