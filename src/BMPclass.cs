@@ -25,11 +25,11 @@ namespace BMPconverter
         {
             try
             {
-                // Only IOException is caught; any other exception from opening the file propagates
-                // to the caller.
+                // A missing or non-image file makes the Bitmap constructor throw an
+                // ArgumentException, so that is caught along with IOException.
                 bmpImage = new Bitmap(fileName, true);
             }
-            catch (IOException i) 
+            catch (System.Exception i) when (i is IOException || i is System.ArgumentException)
             {
                 MessageBox.Show(i.Message +" - Cannot open file");
                 return false;

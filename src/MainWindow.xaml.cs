@@ -45,6 +45,7 @@ namespace BMPconverter
                     // Bgr24 pixels that BitmapSource.Create expects below.
                     System.Drawing.Imaging.PixelFormat pixelFormat = System.Drawing.Imaging.PixelFormat.Format24bppRgb;
                     Bitmap bitmap = bmp.Clone(rect, pixelFormat);
+                    bmp.Dispose();
                     System.Drawing.Imaging.BitmapData bitmapData = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, bitmap.PixelFormat);
                     // The preview is built from the locked bits before the grayscale pass, so the
                     // window always shows the colour image, while the saved file and the array use
@@ -79,7 +80,7 @@ namespace BMPconverter
                     // The output name keeps everything before the last dot and adds "F.bmp", so
                     // "C:\img\logo.bmp" becomes "C:\img\logoF.bmp". A path with no dot gives
                     // LastIndexOf = -1, and Remove then throws an ArgumentOutOfRangeException,
-                    // which is not caught.
+                    // which is caught below and shown as a message.
                     bitmap.Save(fileName.Remove(fileName.LastIndexOf('.'), fileName.Length - fileName.LastIndexOf('.')) + "F.bmp", ImageFormat.Bmp);
 
 
@@ -87,10 +88,12 @@ namespace BMPconverter
                     StreamWriter sw = new StreamWriter(fileName.Remove(fileName.LastIndexOf('.'), fileName.Length - fileName.LastIndexOf('.')) + "T.c");
 
                     // The array name is the file name after the last backslash and cut at its
-                    // first dot, so "a.b.bmp" yields "a". The name is written into C source as it
-                    // stands.
+                    // first dot, so "a.b.bmp" yields "a". To be a valid C identifier, each other
+                    // character than a letter, digit or '_' becomes '_', and a leading digit gets
+                    // '_' before it, so "2 logo-a.bmp" yields "_2_logo_a".
                     arrayName = fileName.Remove(0, fileName.LastIndexOf('\\') + 1);
                     arrayName = arrayName.Remove(arrayName.IndexOf('.'), arrayName.Length - arrayName.IndexOf('.'));
+                    arrayName = System.Text.RegularExpressions.Regex.Replace(arrayName, "^(?=[0-9])|[^A-Za-z0-9_]", "_");
 
                     //nazwa tablicy, i wymiary obrazu (tutaj 1 bajt dla wysokoœci i szerokoœci, nie zmienia to wielkoœci zajmowanej pamiêci (ale chyba szybciej w ten sposób pokazuje obraz)
                     if (checkBox8bit.IsChecked == true || checkBox8bitSkip.IsChecked == true)
@@ -390,9 +393,13 @@ namespace BMPconverter
                     // the file stays open.
                     sw.WriteLine("};");
                     sw.Close();
+                    bitmap.Dispose();
 
                 }
-                catch(IOException ex)
+                // A corrupt or non-image file makes the Bitmap constructor throw an
+                // ArgumentException, and a folder that cannot be written makes the saving throw,
+                // so every exception is shown as a message instead of closing the program.
+                catch(Exception ex)
                 {
                     MessageBox.Show(ex.Message + " - Cannot open file");
                 }
