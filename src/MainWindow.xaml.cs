@@ -265,27 +265,26 @@ namespace BMPconverter
                                                 // current pixel, which is still pending.
                                                 if (pixelPowtorzeniaTmp == 0x100)
                                                 {
-                                                    // The shifts read bits 16..23 into tmpR, which with
-                                                    // this packing hold blue, and bits 0..7 into tmpB,
-                                                    // which hold red. The word is therefore written as
-                                                    // count, then B, G, R.
-                                                    tmpR = (byte)(pixelPowtorzeniaInt >> 16);
+                                                    // With this packing, bits 16..23 hold blue and bits
+                                                    // 0..7 hold red, so the word is written as count,
+                                                    // then B, G, R.
+                                                    tmpB = (byte)(pixelPowtorzeniaInt >> 16);
                                                     tmpG = (byte)(pixelPowtorzeniaInt >> 8);
-                                                    tmpB = (byte)pixelPowtorzeniaInt;
-                                                    sw.Write("0xFF" + tmpR.ToString("X2") + tmpG.ToString("X2") + tmpB.ToString("X2") + ",");
+                                                    tmpR = (byte)pixelPowtorzeniaInt;
+                                                    sw.Write("0xFF" + tmpB.ToString("X2") + tmpG.ToString("X2") + tmpR.ToString("X2") + ",");
                                                     wordsInCol++;
                                                     pixelPowtorzeniaTmp = 1;
                                                 }
                                             }
                                             else
                                             {
-                                                tmpR = (byte)(pixelPowtorzeniaInt >> 16);
+                                                tmpB = (byte)(pixelPowtorzeniaInt >> 16);
                                                 tmpG = (byte)(pixelPowtorzeniaInt >> 8);
-                                                tmpB = (byte)(pixelPowtorzeniaInt);
+                                                tmpR = (byte)(pixelPowtorzeniaInt);
                                                 // Each RLE word is 0xCCXXYYZZ, where CC is the run
                                                 // length from 1 to 255; for example, 0x0A followed
                                                 // by the colour bytes means 10 pixels.
-                                                sw.Write("0x" + ((byte)pixelPowtorzeniaTmp).ToString("X2") + tmpR.ToString("X2") + tmpG.ToString("X2") + tmpB.ToString("X2")
+                                                sw.Write("0x" + ((byte)pixelPowtorzeniaTmp).ToString("X2") + tmpB.ToString("X2") + tmpG.ToString("X2") + tmpR.ToString("X2")
                                                     + ",");
                                                 wordsInCol++;
                                                 pixelPowtorzeniaTmp = 1;
@@ -381,10 +380,10 @@ namespace BMPconverter
                             {
                                 if (checkBoxConvertToGrayScale.IsChecked == false)
                                 {
-                                    tmpR = (byte)(pixelPowtorzeniaInt >> 16);
+                                    tmpB = (byte)(pixelPowtorzeniaInt >> 16);
                                     tmpG = (byte)(pixelPowtorzeniaInt >> 8);
-                                    tmpB = (byte)(pixelPowtorzeniaInt);
-                                    sw.Write("0x" + ((byte)pixelPowtorzeniaTmp).ToString("X2") + tmpR.ToString("X2") + tmpG.ToString("X2") + tmpB.ToString("X2"));
+                                    tmpR = (byte)(pixelPowtorzeniaInt);
+                                    sw.Write("0x" + ((byte)pixelPowtorzeniaTmp).ToString("X2") + tmpB.ToString("X2") + tmpG.ToString("X2") + tmpR.ToString("X2"));
                                 }
                             }
                         }
