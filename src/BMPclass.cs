@@ -29,9 +29,9 @@ namespace BMPconverter
                 // ArgumentException, so that is caught along with IOException.
                 bmpImage = new Bitmap(fileName, true);
             }
-            catch (System.Exception i) when (i is IOException || i is System.ArgumentException)
+            catch (System.Exception ex) when (ex is IOException || ex is System.ArgumentException)
             {
-                MessageBox.Show(i.Message +" - Cannot open file");
+                MessageBox.Show(ex.Message +" - Cannot open file");
                 return false;
             }
             return true;

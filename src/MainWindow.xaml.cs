@@ -144,7 +144,7 @@ namespace BMPconverter
                     byte R1bit, G1bit, B1bit, R2bit, G2bit, B2bit;
                     // A channel counts as on only above 127, so 128..255 maps to 1 and 0..127 maps
                     // to 0.
-                    byte opacityTreshold = 0x7F;
+                    byte channelThreshold = 0x7F;
 
                     byte skip1bitR = 0, skip1bitG = 0, skip1bitB = 0;
                     if (checkBox8bitSkipR.IsChecked == true)
@@ -165,15 +165,15 @@ namespace BMPconverter
                             // gives 0x70.
                             for (i = 0; i < bitmap.Width; i += 2)
                             {
-                                if ((bitmap.GetPixel(i, j)).R > opacityTreshold)
+                                if ((bitmap.GetPixel(i, j)).R > channelThreshold)
                                     R1bit = 1;
                                 else
                                     R1bit = 0;
-                                if ((bitmap.GetPixel(i, j)).G > opacityTreshold)
+                                if ((bitmap.GetPixel(i, j)).G > channelThreshold)
                                     G1bit = 1;
                                 else
                                     G1bit = 0;
-                                if (bitmap.GetPixel(i, j).B > opacityTreshold)
+                                if (bitmap.GetPixel(i, j).B > channelThreshold)
                                     B1bit = 1;
                                 else
                                     B1bit = 0;
@@ -181,15 +181,15 @@ namespace BMPconverter
                                 // second pixel with zeros.
                                 if (i < bitmap.Width - 1)
                                 {
-                                    if ((bitmap.GetPixel(i + 1, j)).R > opacityTreshold)
+                                    if ((bitmap.GetPixel(i + 1, j)).R > channelThreshold)
                                         R2bit = 1;
                                     else
                                         R2bit = 0;
-                                    if ((bitmap.GetPixel(i + 1, j)).G > opacityTreshold)
+                                    if ((bitmap.GetPixel(i + 1, j)).G > channelThreshold)
                                         G2bit = 1;
                                     else
                                         G2bit = 0;
-                                    if (bitmap.GetPixel(i + 1, j).B > opacityTreshold)
+                                    if (bitmap.GetPixel(i + 1, j).B > channelThreshold)
                                         B2bit = 1;
                                     else
                                         B2bit = 0;
