@@ -31,7 +31,7 @@ namespace BMPconverter
             openFile.Filter = "BMP files (*.bmp)|*.bmp";
             if(openFile.ShowDialog() == true)
             {
-                fileName = openFile.FileName.ToString();
+                fileName = openFile.FileName;
                 SelectedFile.Content = fileName;
                 try
                 {
@@ -43,8 +43,7 @@ namespace BMPconverter
                     Rectangle rect = new Rectangle(0, 0, bmp.Width, bmp.Height);
                     // Cloning to 24bpp gives every source format one layout, which matches the
                     // Bgr24 pixels that BitmapSource.Create expects below.
-                    System.Drawing.Imaging.PixelFormat pixelFormat = System.Drawing.Imaging.PixelFormat.Format24bppRgb;
-                    Bitmap bitmap = bmp.Clone(rect, pixelFormat);
+                    Bitmap bitmap = bmp.Clone(rect, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
                     bmp.Dispose();
                     System.Drawing.Imaging.BitmapData bitmapData = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, bitmap.PixelFormat);
                     // The preview is built from the locked bits before the grayscale pass, so the
@@ -242,7 +241,7 @@ namespace BMPconverter
                                 {
                                     // Colour words are packed as 0x00BBGGRR, with red in the low
                                     // byte and blue in bits 16..23.
-                                    tmp = (uint)(bitmap.GetPixel(i, j)).R;
+                                    tmp = bitmap.GetPixel(i, j).R;
                                     tmp |= (uint)(bitmap.GetPixel(i, j)).G << 8;
                                     tmp |= (uint)(bitmap.GetPixel(i, j)).B << 16;
 
@@ -308,7 +307,7 @@ namespace BMPconverter
                                     {
                                         // Blue is taken as the gray level because the grayscale
                                         // pass made all three channels equal.
-                                        tmpWord = (int)(bitmap.GetPixel(i, j)).B;
+                                        tmpWord = bitmap.GetPixel(i, j).B;
 
 
                                         if (pierwszyPixel == true)
